@@ -110,7 +110,7 @@ namespace KNmHnusaWCF
         {
             pDataOUT = null;
             pStError = "Usuario o clave no válidos";
-            if (pDataIN.Length < 2 || !Equals(pDataIN[0], g_usuario) || !Equals(pDataIN[1], g_clave))
+            if (!Equals(pDataIN[0], g_usuario) || !Equals(pDataIN[1], g_clave))
                 return 1;
             usuario = g_usuario;
             pDataOUT = new object[] { usuario };
