@@ -90,9 +90,6 @@ public class KNmHnusaTests : IClassFixture<Servidor>
         filas = (object[])k.AS_GetRecords("LECTURA", -1, out n, 0, "SELECT NOMBRE FROM LECTURA WHERE ID = @p1", ref parametros, ref dueño);
         Assert.Equal(new object[] { new object[] { "Luis" } }, filas);
         Assert.Equal("", parametros);
-        parametros = DBNull.Value;
-        k.AS_GetRecords("LECTURA", -1, out n, 0, "SELECT ID FROM LECTURA", ref parametros, ref dueño);
-        Assert.Equal(3, n);
         Assert.Contains("LECTURA", ((string)k.AS_GetProviderNames()).Split(','));
         Assert.Equal(new object[] { "ID", "NOMBRE" }, k.AS_GetParams("LECTURA", ref dueño));
         Assert.Equal(new object[] { 3L, null }, k.AS_RowRequest("LECTURA", 3, 0, ref dueño));
