@@ -55,14 +55,9 @@ namespace KNmHnusaBD
                 else
                     return result;
             }
-            catch (TimeoutException)
+            catch (TimeoutException to)
             {
-                InicializaServer();
-                object result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (result == null)
-                    return DBNull.Value;
-                else
-                    return result;
+                throw new COMException(to.GetType().FullName + Message);
             }
             catch (Exception e)
             {
@@ -481,14 +476,9 @@ namespace KNmHnusaBD
                 pDataOUT = dataout;
                 return resp;
             }
-            catch (TimeoutException)
+            catch (TimeoutException to)
             {
-                InicializaServer();
-                object[] datain = (object[])pDataIN;
-                object[] dataout;
-                Int32 resp = com.EjecutarSQL(datain, out dataout, out pStError);
-                pDataOUT = dataout;
-                return resp;
+                throw new COMException(to.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {

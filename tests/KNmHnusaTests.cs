@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using KNmHnusaBD;
@@ -108,6 +109,20 @@ public class KNmHnusaTests : IClassFixture<Servidor>
         k.AS_Execute("ESCRITURA", "UPDATE ESCRITURA SET NOMBRE = @p1 WHERE ID = @p2", ref parametros, ref dueño);
         Assert.Equal(1, parametros);
         Assert.Equal(new object[] { new object[] { 1L, "Eva" } }, Sql(k, "SELECT * FROM ESCRITURA"));
+        // The server applies the changes but its reply comes too late: they are not sent again.
+        using (Servidor s = new Servidor())
+        {
+            KNmHnusa lento = s.Conecta(), sql = s.Conecta(), otro = s.Conecta();
+            Sql(otro, "CREATE TABLE LENTA (ID)");
+            Sql(otro, "CREATE TABLE NUMEROS (N)");
+            Sql(otro, "INSERT INTO NUMEROS WITH RECURSIVE c(x) AS (SELECT 1 UNION ALL SELECT x + 1 FROM c LIMIT 600) SELECT x FROM c");
+            Sql(otro, "CREATE TRIGGER LENTO AFTER INSERT ON LENTA BEGIN SELECT COUNT(*) FROM NUMEROS a, NUMEROS b, NUMEROS c; END");
+            foreach (KNmHnusa c in new[] { lento, sql })
+                ((IContextChannel)typeof(KNmHnusa).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(c)).OperationTimeout = TimeSpan.FromSeconds(0.5);
+            Assert.StartsWith("System.TimeoutException", Assert.Throws<COMException>(() => lento.AS_ApplyUpdates("LENTA", new object[] { new object[] { 1 } }, 0, out n, ref dueño)).Message);
+            Assert.StartsWith("System.TimeoutException", Assert.Throws<COMException>(() => sql.EjecutarSQL(new object[] { "INSERT INTO LENTA VALUES (2)" }, out salida, out error)).Message);
+            Assert.Equal(new object[] { new object[] { 1L }, new object[] { 2L } }, Sql(otro, "SELECT * FROM LENTA"));
+        }
     }
 
     [Fact]
