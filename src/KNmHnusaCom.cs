@@ -274,13 +274,13 @@ namespace KNmHnusaBD
             {
                 p_data_out = 0;
                 p_txtError = com.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException to)
             {
                 p_data_out = 0;
                 p_txtError = to.Message;
-                return 0;
+                return 1;
             }
             catch (Exception ex)
             {

@@ -222,7 +222,7 @@ public class KNmHnusaTests : IClassFixture<Servidor>
         Assert.Throws<COMException>(() => k.GenerarRMT(new object[0]));
         using (Servidor s = new Servidor())
             k = s.Conecta();
-        Assert.ThrowsAny<CommunicationException>(() => Sql(k, "SELECT 1"));
+        Assert.Throws<COMException>(() => Sql(k, "SELECT 1"));
         k.Dispose();
     }
 }
