@@ -491,6 +491,8 @@ namespace KNmHnusaBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null)
+                ((IClientChannel)com).Abort();
             com = new ServiceWrapper<IKNmHnusaWCF>(valueA, valueB).Channel;
         }
 
