@@ -1,11 +1,8 @@
 using System;
 using System.Runtime.InteropServices;
-using System.Security.Cryptography;
 using System.ServiceModel;
 using KactusDiscovery;
 using KNmHnusaBD.ServiceReference;
-
-using System.Net.NetworkInformation;
 
 namespace KNmHnusaBD
 {
