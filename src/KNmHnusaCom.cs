@@ -231,9 +231,9 @@ namespace KNmHnusaBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException com)
+            catch (CommunicationException ce)
             {
-                throw new COMException(com.Message);
+                throw new COMException(ce.Message);
             }
             catch (TimeoutException to)
             {
@@ -267,10 +267,10 @@ namespace KNmHnusaBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException com)
+            catch (CommunicationException ce)
             {
                 p_data_out = 0;
-                p_txtError = com.Message;
+                p_txtError = ce.Message;
                 return 1;
             }
             catch (TimeoutException to)
@@ -310,9 +310,9 @@ namespace KNmHnusaBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException com)
+            catch (CommunicationException ce)
             {
-                throw new COMException(com.GetType().FullName + Message);
+                throw new COMException(ce.GetType().FullName + Message);
             }
             catch (TimeoutException to)
             {
@@ -334,9 +334,9 @@ namespace KNmHnusaBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException com)
+            catch (CommunicationException ce)
             {
-                throw new COMException(com.GetType().FullName + "  " + Message);
+                throw new COMException(ce.GetType().FullName + "  " + Message);
             }
             catch (TimeoutException to)
             {
@@ -358,9 +358,9 @@ namespace KNmHnusaBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException com)
+            catch (CommunicationException ce)
             {
-                throw new COMException(com.GetType().FullName + "  " + Message);
+                throw new COMException(ce.GetType().FullName + "  " + Message);
             }
             catch (TimeoutException to)
             {
@@ -385,9 +385,9 @@ namespace KNmHnusaBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException com)
+            catch (CommunicationException ce)
             {
-                throw new COMException(com.GetType().FullName + "  " + Message);
+                throw new COMException(ce.GetType().FullName + "  " + Message);
             }
             catch (TimeoutException to)
             {
@@ -411,9 +411,9 @@ namespace KNmHnusaBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException com)
+            catch (CommunicationException ce)
             {
-                throw new COMException(com.GetType().FullName + "  " + Message);
+                throw new COMException(ce.GetType().FullName + "  " + Message);
             }
             catch (TimeoutException to)
             {
@@ -436,9 +436,9 @@ namespace KNmHnusaBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException com)
+            catch (CommunicationException ce)
             {
-                throw new COMException(com.GetType().FullName + "  " + Message);
+                throw new COMException(ce.GetType().FullName + "  " + Message);
             }
             catch (TimeoutException to)
             {
