@@ -22,7 +22,7 @@ namespace KNmHnusaBD
         private string g_valueA;
         private string g_valueB;
 
-        string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+        string MensajeInactividad = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
         public KNmHnusa()
         {
@@ -54,7 +54,7 @@ namespace KNmHnusaBD
             }
             catch (TimeoutException to)
             {
-                throw new COMException(to.GetType().FullName + Message);
+                throw new COMException(to.GetType().FullName + MensajeInactividad);
             }
             catch (Exception e)
             {
@@ -138,7 +138,7 @@ namespace KNmHnusaBD
             }
             catch (TimeoutException to)
             {
-                throw new COMException(to.GetType().FullName + Message);
+                throw new COMException(to.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -163,7 +163,7 @@ namespace KNmHnusaBD
             }
             catch (TimeoutException to)
             {
-                throw new COMException(to.GetType().FullName + Message);
+                throw new COMException(to.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -188,7 +188,7 @@ namespace KNmHnusaBD
             }
             catch (TimeoutException to)
             {
-                throw new COMException(to.GetType().FullName + Message);
+                throw new COMException(to.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -213,7 +213,7 @@ namespace KNmHnusaBD
             }
             catch (TimeoutException to)
             {
-                throw new COMException(to.GetType().FullName + Message);
+                throw new COMException(to.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -237,7 +237,7 @@ namespace KNmHnusaBD
             }
             catch (TimeoutException to)
             {
-                throw new COMException(to.GetType().FullName + Message);
+                throw new COMException(to.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -312,11 +312,11 @@ namespace KNmHnusaBD
             }
             catch (CommunicationException ce)
             {
-                throw new COMException(ce.GetType().FullName + Message);
+                throw new COMException(ce.GetType().FullName + MensajeInactividad);
             }
             catch (TimeoutException to)
             {
-                throw new COMException(to.GetType().FullName + Message);
+                throw new COMException(to.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -336,11 +336,11 @@ namespace KNmHnusaBD
             }
             catch (CommunicationException ce)
             {
-                throw new COMException(ce.GetType().FullName + "  " + Message);
+                throw new COMException(ce.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException to)
             {
-                throw new COMException(to.GetType().FullName + "  " + Message);
+                throw new COMException(to.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -360,11 +360,11 @@ namespace KNmHnusaBD
             }
             catch (CommunicationException ce)
             {
-                throw new COMException(ce.GetType().FullName + "  " + Message);
+                throw new COMException(ce.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException to)
             {
-                throw new COMException(to.GetType().FullName + "  " + Message);
+                throw new COMException(to.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -387,11 +387,11 @@ namespace KNmHnusaBD
             }
             catch (CommunicationException ce)
             {
-                throw new COMException(ce.GetType().FullName + "  " + Message);
+                throw new COMException(ce.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException to)
             {
-                throw new COMException(to.GetType().FullName + "  " + Message);
+                throw new COMException(to.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -413,11 +413,11 @@ namespace KNmHnusaBD
             }
             catch (CommunicationException ce)
             {
-                throw new COMException(ce.GetType().FullName + "  " + Message);
+                throw new COMException(ce.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException to)
             {
-                throw new COMException(to.GetType().FullName + "  " + Message);
+                throw new COMException(to.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -438,11 +438,11 @@ namespace KNmHnusaBD
             }
             catch (CommunicationException ce)
             {
-                throw new COMException(ce.GetType().FullName + "  " + Message);
+                throw new COMException(ce.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException to)
             {
-                throw new COMException(to.GetType().FullName + "  " + Message);
+                throw new COMException(to.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -475,7 +475,7 @@ namespace KNmHnusaBD
             }
             catch (TimeoutException to)
             {
-                throw new COMException(to.GetType().FullName + "  " + Message);
+                throw new COMException(to.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception ex)
             {
