@@ -404,8 +404,7 @@ namespace KNmHnusaBD
             try
             {
                 object[] datain = (object[])pDataIN;
-                Int32 resp = com.GenerarRMT(datain);
-                return resp;
+                return com.GenerarRMT(datain);
             }
             catch (System.ServiceModel.FaultException ex)
             {
